@@ -6,6 +6,11 @@ namespace ElleLix.DataStore.Consumer.V3
     public enum TokenType
     {
         /// <summary>
+        /// No token type is given.
+        /// </summary>
+        None,
+
+        /// <summary>
         /// A specific token is assigned and will be used to match an executable.
         /// </summary>
         Specific,

@@ -23,6 +23,7 @@ using JaldeMex.Driver.Configurator.OpcuaClientDriverConfig.Properties;
 using IWWPluginInterfaces;
 using System.Management;
 using System.DirectoryServices.AccountManagement;
+using MoreLinq;
 
 namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
 {

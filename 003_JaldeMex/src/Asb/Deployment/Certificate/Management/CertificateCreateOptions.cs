@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using OPCUA.Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace JaldeMex.Asb.Deployment.Certificate.Management
 {

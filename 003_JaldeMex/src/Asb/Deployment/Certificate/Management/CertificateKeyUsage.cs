@@ -1,5 +1,5 @@
 using System;
-using OPCUA.Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace JaldeMex.Asb.Deployment.Certificate.Management
 {
@@ -46,8 +46,8 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         /// <value>The key pupose id.</value>
         public KeyUsage KeyUsage
         {
-            // Every identifier, including those of the static fields, reaches the default branch,
-            // so reading this property always throws ArgumentOutOfRangeException.
+            // Reading this on default(CertificateKeyUsage) throws, since a null identifier matches
+            // no case.
             get { return GetKeyPurposeId(objectIdentifier); }
         }
         #endregion Public properties
@@ -55,12 +55,25 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         #region Internal methods
 
         /// <summary>
-        /// The switch contains only a default case, so every input string throws here.
+        /// Supported identifiers are digital signature, non-repudiation, key encipherment and any,
+        /// which sets every key usage bit; any other text, including the root constant, throws
+        /// ArgumentOutOfRangeException.
         /// </summary>
         internal static KeyUsage GetKeyPurposeId(string certificateUsageOidText)
         {
             switch (certificateUsageOidText)
             {
+                case DigitalSignatunOidText:
+                    return new KeyUsage(KeyUsage.DigitalSignature);
+                case NonRepudiationOidText:
+                    return new KeyUsage(KeyUsage.NonRepudiation);
+                case KeyEnciphermentOidText:
+                    return new KeyUsage(KeyUsage.KeyEncipherment);
+                case AnyOidText:
+                    return new KeyUsage(
+                        KeyUsage.DigitalSignature | KeyUsage.NonRepudiation | KeyUsage.KeyEncipherment |
+                        KeyUsage.DataEncipherment | KeyUsage.KeyAgreement | KeyUsage.KeyCertSign |
+                        KeyUsage.CrlSign | KeyUsage.EncipherOnly | KeyUsage.DecipherOnly);
                 default:
                     throw new ArgumentOutOfRangeException("certificateUsageOidText");
             }

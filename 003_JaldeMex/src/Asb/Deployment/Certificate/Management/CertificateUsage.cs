@@ -1,5 +1,5 @@
 using System;
-using OPCUA.Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace JaldeMex.Asb.Deployment.Certificate.Management
 {

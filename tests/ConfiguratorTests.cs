@@ -88,6 +88,10 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// TorlerenRegistry opens its key once per process, so no other test may use it, or
+        /// IniFile, before this one has written the keys.
+        /// </summary>
         [Fact]
         public void TorlerenRegistryAndIniFileReadTheHighestVersion()
         {

@@ -29,7 +29,7 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         public static IEnumerable<X509Certificate2> FindCertificates(StoreName storeName, StoreLocation storeLocation)
         {
             var store = new X509Store(storeName, storeLocation);
-            store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+            store.Open(OpenFlags.ReadOnly);
             try
             {
                 return store.Certificates.Cast<X509Certificate2>().ToList();
@@ -79,9 +79,6 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         /// </summary>
         public static X509Certificate2 IssueCertificate(X509Certificate2 caCertificate, CertificateCreateOptions options, DateTime expiry)
         {
-            if (caCertificate == null)
-                throw new ArgumentNullException("caCertificate");
-
             var caPrivateKey = caCertificate.GetRSAPrivateKey();
             if (caPrivateKey == null)
                 throw new CryptographicException("The certificate authority '" + caCertificate.Subject + "' has no private key.");

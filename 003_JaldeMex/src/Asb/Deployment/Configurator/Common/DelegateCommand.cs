@@ -14,11 +14,6 @@ namespace JaldeMex.Asb.Deployment.Configurator.Common
 
         public DelegateCommand(Action<object> execute, Predicate<object> canExecute)
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-
             this.execute = execute;
             this.canExecute = canExecute;
         }

@@ -1014,7 +1014,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Previous.
+        ///   Looks up a localized string similar to Next.
         /// </summary>
         public static string ConfigActionNextPage {
             get {
@@ -1023,7 +1023,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Next.
+        ///   Looks up a localized string similar to Previous.
         /// </summary>
         public static string ConfigActionPreviousPage {
             get {

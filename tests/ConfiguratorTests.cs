@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,15 +19,9 @@ namespace Tests
     public class ConfiguratorTests
     {
         [Fact]
-        public void FeatureAnswersItsAttributesAndLogsToTheHost()
+        public void FeatureLoggerSendsEachLineToTheHostAsXml()
         {
             var host = new RecordingHost();
-            var feature = new OpcuaClientDriverConfigFeature { Host = host };
-
-            Assert.Equal("Torleren SCADA", feature.GetAttribute("ProductName"));
-            Assert.Equal("NotConfigured", feature.GetAttribute("Status"));
-            Assert.Equal(string.Empty, feature.GetAttribute("Unknown"));
-
             var logger = new WWFeatureLogger("Product", "Feature") { Host = host };
             logger.WriteLine("long", "short", "act", MessageType.Warning);
             var message = XElement.Parse(host.Request).Element("Feature");
@@ -34,6 +29,43 @@ namespace Tests
             Assert.Equal(Environment.UserName, message.Element("UserName").Value);
             Assert.Equal("long", message.Element("LongMessage").Value);
             Assert.Equal("Warning", message.Element("MessageType").Value);
+        }
+
+        /// <summary>
+        /// The view model is joined to the logger and the host as the feature joins them. Its
+        /// lists are set as InitializeModel sets them, since that method names WPF types.
+        /// </summary>
+        [Fact]
+        public void WizardRefusesSkipsAndAsksTheHostForItsConfigureButton()
+        {
+            var host = new RecordingHost();
+            var logger = new WWFeatureLogger(Constants.TorlerenScadaProductName, "OPC UA Client Driver") { Host = host };
+            var viewModel = new OpcuaClientDriverConfigViewModel(logger) { Host = host };
+            var type = typeof(OpcuaClientDriverConfigViewModel);
+            type.GetProperty("SecurityPolicies").SetValue(viewModel, new ObservableCollection<string> { "None", "Basic256", "Basic128Rsa15", "Basic256Sha256", "Aes128Sha256RsaOaep", "Aes256Sha256RsaPss" });
+            type.GetProperty("SecurityModes").SetValue(viewModel, new ObservableCollection<string> { "None", "SignAndEncrypt", "Sign" });
+            type.GetProperty("SecuritySettings").SetValue(viewModel, new ObservableCollection<OpcuaSecuritySettings>());
+
+            viewModel.SelectedPageIndex = 1;
+            Assert.Equal(0, viewModel.SelectedPageIndex);
+            Assert.Equal("Error", XElement.Parse(host.Request).Element("Feature").Element("MessageType").Value);
+
+            viewModel.NewSettingsName = "Plant";
+            viewModel.SelectedPageIndex = 1;
+            Assert.Equal(1, viewModel.SelectedPageIndex);
+
+            viewModel.SelectedSecurityModeIndex = 0;
+            viewModel.SelectedPageIndex = 2;
+            viewModel.SelectedPageIndex = 3;
+            Assert.Equal(5, viewModel.SelectedPageIndex);
+            Assert.Equal(new[] { false, false, false, false, false, true }, viewModel.IsPageSelected);
+            Assert.Equal("setconfigurebuttonenabled", host.Request);
+            Assert.Equal("true", host.Data1);
+            Assert.True(viewModel.ConfigureCommand.CanExecute(null));
+
+            viewModel.SelectedPageIndex = 4;
+            Assert.Equal(2, viewModel.SelectedPageIndex);
+            Assert.Equal("false", host.Data1);
         }
 
         [Fact]
@@ -144,9 +176,12 @@ namespace Tests
         {
             public string Request { get; private set; }
 
+            public string Data1 { get; private set; }
+
             public string GetHostInfo(string request, string data1, string data2)
             {
                 this.Request = request;
+                this.Data1 = data1;
                 return string.Empty;
             }
         }

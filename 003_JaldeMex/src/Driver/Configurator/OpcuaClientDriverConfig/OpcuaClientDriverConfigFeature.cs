@@ -1,4 +1,6 @@
 using System;
+using System.Windows;
+using System.Windows.Controls;
 using IWWPluginInterfaces;
 using JaldeMex.Asb.Deployment.Configurator.Common;
 
@@ -6,9 +8,10 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
 {
     /// <summary>
     /// The installer feature that the installer host loads: it runs the OPC UA client driver
-    /// configurator and reports to the host through the feature logger.
+    /// configurator and reports to the host through the feature logger. The feature is itself the
+    /// wizard's view, which the host shows in its own window.
     /// </summary>
-    public class OpcuaClientDriverConfigFeature : IWWFeature
+    public partial class OpcuaClientDriverConfigFeature : UserControl, IWWFeature
     {
         private const string FeatureName = "OPC UA Client Driver";
 
@@ -20,6 +23,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
         {
             this.logger = new WWFeatureLogger(Constants.TorlerenScadaProductName, FeatureName);
             this.viewModel = new OpcuaClientDriverConfigViewModel(this.logger);
+            this.InitializeComponent();
         }
 
         public bool ConfigurationAllowed
@@ -81,12 +85,53 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
 
         public void LoadFeature()
         {
-            // The configurator's view is not part of this build, so there is nothing to load.
+            this.DataContext = this.viewModel;
         }
 
         public void UnConfigure()
         {
             // Reserved by the installer framework.
+        }
+
+        private void OnPreviousPageClick(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.SelectedPageIndex = Math.Max(this.viewModel.SelectedPageIndex - 1, 0);
+        }
+
+        private void OnNextPageClick(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.SelectedPageIndex = Math.Min(this.viewModel.SelectedPageIndex + 1, this.viewModel.PageCount - 1);
+        }
+
+        private void OnSecuritySettingsSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            this.viewModel.LoadSelectedSettings();
+        }
+
+        private void OnClientCertificateSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            this.viewModel.SetClientCertificateThumbprint();
+        }
+
+        // A PasswordBox's SecurePassword can't be bound, so each one hands it on here.
+        private void OnUserPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.UserPassword = ((PasswordBox)sender).SecurePassword;
+        }
+
+        private void OnUserPasswordConfirmChanged(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.UserPasswordConfirm = ((PasswordBox)sender).SecurePassword;
+        }
+
+        private void OnClientCertificateFilePasswordChanged(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.ClientCertificateFilePassword = ((PasswordBox)sender).SecurePassword;
+        }
+
+        private void OnServerCertificateFilePasswordChanged(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.ServerCertificateFilePassword = ((PasswordBox)sender).SecurePassword;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using ElleLix.DataStore.Consumer.V3;
 using ElleLix.DataStore.Consumer.V3.Messages;
@@ -48,6 +49,26 @@ namespace Tests
 
             Assert.Equal(expectedKey, rule.Key);
             Assert.Equal(expectedKey, ModuleAccessRule.BuildFromLegacyModuleDesignation(rule.ToString()).Key);
+        }
+
+        [Fact]
+        public void ModuleTokenIsTheSignersHashOnlyWhileTheSignatureHolds()
+        {
+            // Data/SignedModule.dll carries an Authenticode signature by a test certificate.
+            var signed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SignedModule.dll");
+            var altered = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dll");
+            var image = File.ReadAllBytes(signed);
+            image[0x200] ^= 1;
+            File.WriteAllBytes(altered, image);
+            try
+            {
+                Assert.Equal("676D57A08158B1912C7840EEC94E7BD74DC66BC8", new ModuleAccessRule(signed).TargetModuleToken);
+                Assert.Equal("00", new ModuleAccessRule(altered).TargetModuleToken);
+            }
+            finally
+            {
+                File.Delete(altered);
+            }
         }
 
         [Fact]

@@ -104,6 +104,7 @@ namespace Tests
                 service.StartService();
                 stream.Connect();
 
+                Assert.Throws<ArgumentNullException>(() => stream.SendReceive(null));
                 Assert.Equal(ResultCode.Failure, Send(stream, 999, "{\"v\":2}").Result);
                 Assert.Equal(ResultCode.Failure, Send(stream, (ushort)RequestMessageType.GetSecret, "not json").Result);
                 Assert.Equal(ResultCode.Failure, Send(stream, (ushort)RequestMessageType.GetSecret, "{\"v\":2}").Result);

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using ElleLix.DataStore.Consumer.V3.Extensions;
@@ -427,7 +430,12 @@ namespace ElleLix.DataStore.Consumer.V3
                     // Unsigned files make this throw; the catch below turns that into the empty
                     // token.
                     X509Certificate cert = X509Certificate.CreateFromSignedFile(currentFile.FullName);
-                    authenticodeToken = cert.GetCertHash();
+                    // The certificate only names the signer: its hash is the token only while the
+                    // signature holds for the file as it is now.
+                    if (IsAuthenticodeSignatureValid(currentFile.FullName, cert))
+                    {
+                        authenticodeToken = cert.GetCertHash();
+                    }
                 }
             }
             catch
@@ -435,6 +443,51 @@ namespace ElleLix.DataStore.Consumer.V3
             }
 
             return authenticodeToken;
+        }
+
+        /// <summary>
+        ///   Checks that the file's Authenticode signature was made by the given certificate over
+        ///   the file's present contents.
+        /// </summary>
+        /// <param name = "filePath">The file path.</param>
+        /// <param name = "signer">The certificate that the signature names.</param>
+        /// <returns><c>true</c> when the signature and the file's digest hold.</returns>
+        private static bool IsAuthenticodeSignatureValid(string filePath, X509Certificate signer)
+        {
+            var image = File.ReadAllBytes(filePath);
+            // PE header: the optional header follows the 4 byte signature and the 20 byte file
+            // header; its data directories start at 96 (PE32) or 112 (PE32+), the fifth being
+            // the certificate table, given as a file offset and a size.
+            int optionalHeader = BitConverter.ToInt32(image, 0x3C) + 24;
+            int checkSum = optionalHeader + 64;
+            int certificateEntry = optionalHeader + (BitConverter.ToUInt16(image, optionalHeader) == 0x20B ? 112 : 96) + 32;
+            int tableOffset = BitConverter.ToInt32(image, certificateEntry);
+            int tableSize = BitConverter.ToInt32(image, certificateEntry + 4);
+
+            // The first WIN_CERTIFICATE: its length, then revision and type, then the PKCS #7 data.
+            var signature = new byte[BitConverter.ToInt32(image, tableOffset) - 8];
+            Array.Copy(image, tableOffset + 8, signature, 0, signature.Length);
+            var signedData = new SignedCms();
+            signedData.Decode(signature);
+            signedData.CheckSignature(true);
+            var signerInfo = signedData.SignerInfos[0];
+            if (signerInfo.Certificate == null || signerInfo.Certificate.GetCertHashString() != signer.GetCertHashString())
+            {
+                return false;
+            }
+
+            // The signed content ends with the digest of the image without its checksum, its
+            // certificate table entry and the table itself.
+            using (var hash = HashAlgorithm.Create(signerInfo.DigestAlgorithm.FriendlyName))
+            {
+                hash.TransformBlock(image, 0, checkSum, null, 0);
+                hash.TransformBlock(image, checkSum + 4, certificateEntry - checkSum - 4, null, 0);
+                hash.TransformBlock(image, certificateEntry + 8, tableOffset - certificateEntry - 8, null, 0);
+                hash.TransformFinalBlock(image, tableOffset + tableSize, image.Length - tableOffset - tableSize);
+                var content = signedData.ContentInfo.Content;
+                return content.Length >= hash.Hash.Length
+                    && content.Skip(content.Length - hash.Hash.Length).SequenceEqual(hash.Hash);
+            }
         }
 
         /// <summary>

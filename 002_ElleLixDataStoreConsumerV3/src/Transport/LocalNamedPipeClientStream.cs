@@ -86,6 +86,11 @@ namespace ElleLix.DataStore.Consumer.V3.Transport
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Cannot afford to break here.")]
         public ITransportFrame SendReceive(ITransportFrame requestFrame)
         {
+            // Checked here, on the caller's thread: thrown on the send thread they would end the
+            // process.
+            ThrowHelper.ThrowIfArgumentNull(requestFrame, "requestFrame");
+            ThrowHelper.ThrowIfArgumentNull(requestFrame.Payload, "requestFrame");
+
             // The send runs on its own thread so that a blocking Write or WaitForPipeDrain can be
             // bounded by writeTimeout; Send swallows its own exceptions, so a failed send shows up
             // only as a missing or bad reply.
@@ -127,11 +132,6 @@ namespace ElleLix.DataStore.Consumer.V3.Transport
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Deliberate choice not to bubble up any exceptions.")]
         private void Send(ITransportFrame requestFrame)
         {
-            // These throws happen on the send thread, outside the try block, so they are not
-            // caught here and escape that thread.
-            ThrowHelper.ThrowIfArgumentNull(requestFrame, "requestFrame");
-            ThrowHelper.ThrowIfArgumentNull(requestFrame.Payload, "requestFrame");
-
             try
             {
                 // Requests are always stamped version two with the request flag set; ReadHeader

@@ -57,6 +57,17 @@ namespace Tests
             {
                 Assert.Equal("Hallo", localization.GetLocalizedString("Greeting"));
                 Assert.Equal(string.Empty, localization.GetLocalizedString("Missing"));
+
+                // Closed and asked for again, the instance reads the same file afresh.
+                localization.CloseResources();
+                LocalizationSupport.CloseLocalizationInstance();
+                using (var writer = new ResXResourceWriter(Path.Combine(cultureFolder, "Setup.de-DE.resx")))
+                {
+                    writer.AddResource("Greeting", "Guten Tag");
+                }
+
+                localization = LocalizationSupport.GetLocalizationSupportInstance();
+                Assert.Equal("Guten Tag", localization.GetLocalizedString("Greeting"));
             }
             finally
             {

@@ -60,22 +60,21 @@ namespace WWInstaller
                     Culture = "en-US";
                 }
 
-                // resourceFilePath is overwritten with the full .resx path, so a later
-                // construction combines from that file's directory rather than the original base.
+                // resourceFilePath stays the base, so a later construction finds the same file.
                 // Example: base C:\Setup\X.dll, AssemblyName X, culture ja-JP gives
                 // C:\Setup\Lang\ja-JP\X.ja-JP.resx.
-                resourceFilePath = Path.Combine(Path.GetDirectoryName(resourceFilePath), "Lang", Culture, AssemblyName + "." + Culture + ".resx");
+                string resxFilePath = Path.Combine(Path.GetDirectoryName(resourceFilePath), "Lang", Culture, AssemblyName + "." + Culture + ".resx");
 
-                if (File.Exists(Path.GetFullPath(resourceFilePath)))
+                if (File.Exists(Path.GetFullPath(resxFilePath)))
                 {
                     // The file is opened only when it exists; otherwise rsxreader keeps any
                     // earlier value.
-                    rsxreader = new ResXResourceReader(resourceFilePath);
+                    rsxreader = new ResXResourceReader(resxFilePath);
                     resourceDictionaryEnumerator = rsxreader.GetEnumerator();
                 }
                 else
                 {
-                    Trace.WriteLine("Resource file path " + resourceFilePath + " does not exists", TraceEventType.Warning.ToString());
+                    Trace.WriteLine("Resource file path " + resxFilePath + " does not exists", TraceEventType.Warning.ToString());
                 }
             }
             catch (Exception exception)

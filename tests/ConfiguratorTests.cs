@@ -66,6 +66,19 @@ namespace Tests
             viewModel.SelectedPageIndex = 4;
             Assert.Equal(2, viewModel.SelectedPageIndex);
             Assert.Equal("false", host.Data1);
+
+            // The labels of the view's Next and Previous buttons.
+            Assert.Equal("Next", JaldeMex.Driver.Configurator.OpcuaClientDriverConfig.Properties.Resources.ConfigActionNextPage);
+            Assert.Equal("Previous", JaldeMex.Driver.Configurator.OpcuaClientDriverConfig.Properties.Resources.ConfigActionPreviousPage);
+
+            // With security on, picking another client certificate takes its thumbprint.
+            var factory = new OpcuaClientCertificateFactory();
+            var certificates = new[] { factory.GetSelfSignedClientCertificate(), factory.GetSelfSignedClientCertificate() };
+            type.GetProperty("ClientCertificates").SetValue(viewModel, new ObservableCollection<X509Certificate2>(certificates));
+            viewModel.SelectedSecurityModeIndex = 1;
+            viewModel.UseConfiguredClientCertificate = true;
+            viewModel.SelectedClientCertificateIndex = 1;
+            Assert.Equal(certificates[1].Thumbprint, viewModel.ClientCertificateThumbprint);
         }
 
         [Fact]
@@ -78,6 +91,12 @@ namespace Tests
             Assert.Equal(KeyUsage.DigitalSignature, CertificateKeyUsage.DigitalSignature.KeyUsage.IntValue);
             Assert.Equal(0x80ff, CertificateKeyUsage.Any.KeyUsage.IntValue);
             Assert.Throws<ArgumentOutOfRangeException>(() => default(CertificateKeyUsage).KeyUsage);
+
+            var options = new OpcuaClientCertificateCreateOptions("Client");
+            options.SubjectAlternativeNames = options.SubjectAlternativeNames.Concat(new[] { "urn:other" });
+            Assert.Equal(2, options.SubjectAlternativeNames.Count());
+            options.Usages = options.Usages.Concat(new[] { CertificateUsage.Any });
+            Assert.Equal(3, options.Usages.Count());
         }
 
         [Fact]
@@ -148,6 +167,8 @@ namespace Tests
                 Assert.Equal("/lower/version.ini", TorlerenRegistry.GetIniPath("7.10"));
                 Assert.Equal("/torleren/bin", TorlerenRegistry.GetBinFolder(null));
                 Assert.Throws<TorlerenInstallationException>(() => TorlerenRegistry.GetBinFolder("7.10"));
+                Assert.Throws<TorlerenInstallationException>(() => TorlerenRegistry.GetIniPath("9.9"));
+                Assert.Throws<TorlerenInstallationException>(() => TorlerenRegistry.GetBinFolder("9.9"));
                 Assert.Equal(new[] { "ProjA", "ProjB", "System", "Include" }, TorlerenRegistry.BuildSpecialProjectsList("7.2"));
                 Assert.Equal(new[] { "System", "Include" }, TorlerenRegistry.BuildSpecialProjectsList("7.10"));
 

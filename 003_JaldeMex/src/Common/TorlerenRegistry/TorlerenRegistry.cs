@@ -49,8 +49,7 @@ namespace JaldeMex.Common.TorlerenRegistry
             // lookup the property still holds null and not the version that was chosen.
             TorlerenVersionRegistryKey = torlerenVersion;
 
-            // A named version that has no key gives back null here, and reading the next value
-            // then throws a NullReferenceException.
+            // A named version that has no key throws TorlerenInstallationException here.
             var versionKey = OpenTorlerenSubkey(torlerenVersion);
 
             var iniPath = versionKey.GetValue("DefaultINIPath") as string;
@@ -125,6 +124,11 @@ namespace JaldeMex.Common.TorlerenRegistry
             // version, so a null argument opens the SCADA Installs key itself.
             RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Torleren\SCADA Installs\" + torlerenVersionRegistryKey);
             var specialKeysValue = key != null ? key.GetValue("OEMIncludeProjects") : null;
+            if (key != null)
+            {
+                key.Close();
+            }
+
             if (specialKeysValue != null)
             {
                 var torlerenSpecialKeys = specialKeysValue.ToString();
@@ -169,7 +173,13 @@ namespace JaldeMex.Common.TorlerenRegistry
             // If Torleren version is specified, attempt to open key
             if (torlerenVersion != null)
             {
-                return ScadaKey.OpenSubKey(torlerenVersion);
+                var versionKey = ScadaKey.OpenSubKey(torlerenVersion);
+                if (versionKey == null)
+                {
+                    throw new TorlerenInstallationException("Error finding registry key for the Torleren version");
+                }
+
+                return versionKey;
             }
 
             // Torleren version was not specified, find the highest value

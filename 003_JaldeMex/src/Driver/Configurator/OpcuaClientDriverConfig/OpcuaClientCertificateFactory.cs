@@ -62,9 +62,9 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
             while (enumerator.MoveNext())
             {
                 X509Extension ext = enumerator.Current;
-                // The extension is matched by its friendly name. If several Basic Constraints
-                // extensions are present, the last one decides.
-                if (ext.Oid.FriendlyName == "Basic Constraints")
+                // The extension is matched by the Basic Constraints OID, since its friendly name
+                // follows the display language. If several are present, the last one decides.
+                if (ext.Oid.Value == "2.5.29.19")
                 {
                     X509BasicConstraintsExtension ca = (X509BasicConstraintsExtension)ext;
                     isCa = ca.CertificateAuthority;

@@ -108,11 +108,6 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
             this.viewModel.LoadSelectedSettings();
         }
 
-        private void OnClientCertificateSelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            this.viewModel.SetClientCertificateThumbprint();
-        }
-
         // A PasswordBox's SecurePassword can't be bound, so each one hands it on here.
         private void OnUserPasswordChanged(object sender, RoutedEventArgs e)
         {

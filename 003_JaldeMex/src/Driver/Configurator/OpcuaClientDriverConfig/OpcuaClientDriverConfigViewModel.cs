@@ -469,6 +469,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
             {
                 selectedClientCertificateIndex = value;
                 OnPropertyChanged("SelectedClientCertificateIndex");
+                SetClientCertificateThumbprint();
             }
         }
 

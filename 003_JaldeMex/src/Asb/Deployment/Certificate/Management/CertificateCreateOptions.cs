@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Org.BouncyCastle.Asn1.X509;
 
 namespace JaldeMex.Asb.Deployment.Certificate.Management
@@ -113,10 +114,11 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
                 if (value == null)
                     throw new ArgumentNullException("value");
 
-                // The input is enumerated after the clear, so giving a property its own current
-                // value leaves it empty.
+                // The input is read before the clear, so a sequence made from the current names
+                // keeps them.
+                var names = value.ToList();
                 subjectAlternativeNames.Clear();
-                foreach (var name in value)
+                foreach (var name in names)
                     subjectAlternativeNames.Add(name);
             }
         }
@@ -133,8 +135,9 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
                 if (value == null)
                     throw new ArgumentNullException("value");
 
+                var newUsages = value.ToList();
                 usages.Clear();
-                foreach (var usage in value)
+                foreach (var usage in newUsages)
                     usages.Add(usage);
             }
         }

@@ -485,8 +485,8 @@ namespace ElleLix.DataStore.Consumer.V3
                 hash.TransformBlock(image, certificateEntry + 8, tableOffset - certificateEntry - 8, null, 0);
                 hash.TransformFinalBlock(image, tableOffset + tableSize, image.Length - tableOffset - tableSize);
                 var content = signedData.ContentInfo.Content;
-                return content.Length >= hash.Hash.Length
-                    && content.Skip(content.Length - hash.Hash.Length).SequenceEqual(hash.Hash);
+                var digest = hash.Hash;
+                return content.Length >= digest.Length && content.Skip(content.Length - digest.Length).SequenceEqual(digest);
             }
         }
 

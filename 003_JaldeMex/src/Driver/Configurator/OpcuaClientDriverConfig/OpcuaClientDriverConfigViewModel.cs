@@ -127,14 +127,13 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
         {
             // Validation runs only when moving forward; going back never blocks, so the user can
             // fix earlier pages.
-            var allow = !nextPage || ValidatePageInput(SelectedPageIndex);
-            return allow;
+            return !nextPage || ValidatePageInput(SelectedPageIndex);
         }
 
         protected override void OnPageChanged()
         {
-            // The host's own Configure button is enabled only on the Finish page, index 5.
-            EnableHostConfigureButton(this.SelectedPageIndex == 5);
+            // The host's own Configure button is enabled only on the Finish page.
+            EnableHostConfigureButton(this.SelectedPageIndex == (int)PageIndex.Finish);
             TestConnectionButtonEnabled = false;
         }
 
@@ -283,7 +282,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
             get
             {
                 // When no profile is selected, the new-name path is used instead.
-                if (UseExistingSettings && !(SelectedSecuritySettingsIndex == -1))
+                if (UseExistingSettings && SelectedSecuritySettingsIndex != -1)
                 {
                     return SecuritySettings[SelectedSecuritySettingsIndex].Name;
                 }
@@ -559,7 +558,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 return viewClientCertificateCommand ?? (viewClientCertificateCommand = new DelegateCommand(
                     p =>
                     {
-                        if (!(SelectedClientCertificateIndex == -1))
+                        if (SelectedClientCertificateIndex != -1)
                         {
                             X509Certificate2 selectedCertificate = ClientCertificates[SelectedClientCertificateIndex];
                             if (selectedCertificate != null)
@@ -579,7 +578,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 return viewServerCertificateCommand ?? (viewServerCertificateCommand = new DelegateCommand(
                     p =>
                     {
-                        if (!(SelectedServerCertificateIndex == -1))
+                        if (SelectedServerCertificateIndex != -1)
                         {
                             X509Certificate2 selectedCertificate = ServerCertificates[SelectedServerCertificateIndex];
                             if (selectedCertificate != null)
@@ -599,7 +598,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 return importServerCertificate ?? (importServerCertificate = new DelegateCommand(
                     p =>
                     {
-                        if (!(SelectedServerCertificateIndex == -1))
+                        if (SelectedServerCertificateIndex != -1)
                         {
                             X509Certificate2 selectedCertificate = ServerCertificates[SelectedServerCertificateIndex];
                             if (selectedCertificate != null)
@@ -619,7 +618,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 return exportClientCertificateCommand ?? (exportClientCertificateCommand = new DelegateCommand(
                     p =>
                     {
-                        if (!(SelectedClientCertificateIndex == -1))
+                        if (SelectedClientCertificateIndex != -1)
                         {
                             X509Certificate2 selectedCertificate = ClientCertificates[SelectedClientCertificateIndex];
                             if (selectedCertificate != null)
@@ -738,7 +737,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
 
         private static string DefaultFilePath
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal)); }
+            get { return Environment.GetFolderPath(Environment.SpecialFolder.Personal); }
         }
 
         public ICommand ImportServerCertificateFromFileCommand
@@ -1138,20 +1137,20 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
         {
             ResetSettings();
 
-            if (!(SelectedSecuritySettingsIndex == -1))
+            if (SelectedSecuritySettingsIndex != -1)
             {
                 var currentSettings = SecuritySettings[SelectedSecuritySettingsIndex];
                 UseUserCredentials = currentSettings.UseUserCredentials;
                 RunClientProcessAsService = currentSettings.RunClientProcessAsService;
                 DisableEncryptedPasswordCheck = currentSettings.DisableEncryptedPasswordCheck;
                 var securityPolicyIndex = SecurityPolicies.IndexOf(currentSettings.SecurityPolicy);
-                if (!(securityPolicyIndex == -1))
+                if (securityPolicyIndex != -1)
                 {
                     SelectedSecurityPolicyIndex = securityPolicyIndex;
                 }
 
                 var securityModeIndex = SecurityModes.IndexOf(currentSettings.SecurityMode);
-                if (!(securityModeIndex == -1))
+                if (securityModeIndex != -1)
                 {
                     SelectedSecurityModeIndex = securityModeIndex;
                 }
@@ -1461,7 +1460,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
             return filePath;
         }
 
-        private Principal GetIoServerPrinicipal()
+        private Principal GetIoServerPrincipal()
         {
             Principal ioServerPrincipal = null;
             try
@@ -1551,7 +1550,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 {
                     // A null principal is allowed in a using statement. The group is still
                     // created, and only after that does the method return false.
-                    using (var ioServer = GetIoServerPrinicipal())
+                    using (var ioServer = GetIoServerPrincipal())
                     {
                         // Check if Torleren.Driver.Users group already exists
                         var torlerenDriversGroup = GroupPrincipal.FindByIdentity(pc, IdentityType.Name, "Torleren.Driver.Users");
@@ -1829,8 +1828,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
 
         public SecureString StringToSecureString(string password)
         {
-            var secureString = new NetworkCredential(string.Empty, password).SecurePassword;
-            return secureString;
+            return new NetworkCredential(string.Empty, password).SecurePassword;
         }
 
         public override bool HasErrors

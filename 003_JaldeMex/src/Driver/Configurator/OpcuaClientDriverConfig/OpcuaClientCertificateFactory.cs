@@ -23,8 +23,8 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
     public sealed class OpcuaClientCertificateFactory : IOpcuaClientCertificateFactory
     {
         public OpcuaClientCertificateFactory()
-            : this(new CertificateAuthorityCreateOptions("Torleren OPC UA Client Driver CA"),
-                    new OpcuaClientCertificateCreateOptions("Torleren OPC UA Client Driver"))
+            : this(new CertificateAuthorityCreateOptions(Constants.OpcuaClientCertificateAuthorityName),
+                    new OpcuaClientCertificateCreateOptions(Constants.OpcuaClientCertificateName))
         { }
 
         public OpcuaClientCertificateFactory(CertificateAuthorityCreateOptions certificateAuthorityOptions, OpcuaClientCertificateCreateOptions opcuaClientCertificateCreateOptions)
@@ -44,7 +44,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
             if (predicate == null) { predicate = x => true; }
 
             var opcuaCerts = from cert in X509Utilities.FindCertificates(StoreName.My, StoreLocation.LocalMachine)
-                             where string.Equals(cert.GetNameInfo(X509NameType.UrlName, false), "urn:" + Dns.GetHostName() + ":Torleren.OPCUA.Client.Driver") // equals client cert with private key
+                             where string.Equals(cert.GetNameInfo(X509NameType.UrlName, false), "urn:" + Dns.GetHostName() + ":" + Constants.OpcuaClientCertificateSubjectAlternativeNamePostfix) // equals client cert with private key
                                                                      && cert.HasPrivateKey
                                                                      && predicate(cert)
                              select new OpcuaClientCertificate(cert);
@@ -153,12 +153,12 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
         public X509Certificate2 GetSelfSignedClientCertificate()
         {
             // New client certificates are valid for five years from the current local time.
-            return X509Utilities.CreateSelfSignedCertificate(DefaultOpcuaClientCertificateCreateOptions, DateTime.Now.AddYears(5));
+            return X509Utilities.CreateSelfSignedCertificate(DefaultOpcuaClientCertificateCreateOptions, DateTime.Now.AddYears(Constants.OpcuaCertificateExpiryYears));
         }
 
         public X509Certificate2 GetCaSignedClientCertificate(X509Certificate2 caCertificate)
         {
-            return X509Utilities.IssueCertificate(caCertificate, DefaultOpcuaClientCertificateCreateOptions, DateTime.Now.AddYears(5));
+            return X509Utilities.IssueCertificate(caCertificate, DefaultOpcuaClientCertificateCreateOptions, DateTime.Now.AddYears(Constants.OpcuaCertificateExpiryYears));
         }
     }
 

@@ -793,7 +793,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                     certificates.Import(filePath, passwordString, StorageFlags);
 
                     // Find the client certificate based on the ApplicationURI
-                    var applicationUri = "urn:" + Dns.GetHostName() + ":Torleren.OPCUA.Client.Driver";
+                    var applicationUri = "urn:" + Dns.GetHostName() + ":" + Constants.OpcuaClientCertificateSubjectAlternativeNamePostfix;
                     X509Certificate2 clientCertificate = null;
                     foreach (var certificate in certificates)
                     {
@@ -1453,7 +1453,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 var ctedit = Path.GetDirectoryName(iniFile.Path);
                 if (!String.IsNullOrEmpty(ctedit))
                 {
-                    filePath = Path.Combine(ctedit, "OPCUASettings.xml");
+                    filePath = Path.Combine(ctedit, Constants.SecuritySettingsFileName);
                 }
             }
 
@@ -1553,12 +1553,12 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                     using (var ioServer = GetIoServerPrincipal())
                     {
                         // Check if Torleren.Driver.Users group already exists
-                        var torlerenDriversGroup = GroupPrincipal.FindByIdentity(pc, IdentityType.Name, "Torleren.Driver.Users");
+                        var torlerenDriversGroup = GroupPrincipal.FindByIdentity(pc, IdentityType.Name, Constants.TorlerenDriverWindowsGroup);
                         if (torlerenDriversGroup == null)
                         {
                             torlerenDriversGroup = new GroupPrincipal(pc)
                             {
-                                Name = "Torleren.Driver.Users",
+                                Name = Constants.TorlerenDriverWindowsGroup,
                                 Description = "Torleren.Driver.Users"
                             };
                             torlerenDriversGroup.Save();
@@ -1689,7 +1689,7 @@ namespace JaldeMex.Driver.Configurator.OpcuaClientDriverConfig
                 // Access is granted by group name, so the group must already exist. The group
                 // creation step above ensures that.
                 var torlerenDriversUserGroupAccess = AccessControlEntry.CreateForGroup(
-                    "Torleren.Driver.Users", AccessMask.Read | AccessMask.Write); 
+                    Constants.TorlerenDriverWindowsGroup, AccessMask.Read | AccessMask.Write);
 
                 var resultPassword = SecureStorage.AddAccessRule(passwordSecretId, torlerenDriversUserGroupAccess);
                 var resultUser = SecureStorage.AddAccessRule(userNameSecretId, torlerenDriversUserGroupAccess);

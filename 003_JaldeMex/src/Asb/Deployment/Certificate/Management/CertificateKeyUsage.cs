@@ -13,7 +13,7 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         private readonly string objectIdentifier;
         private const string AnyOidText = "2.5.29.37.0"; // anyExtendedKeyUsage
         private const string RootKeyOidText = "2.5.29.15";
-        private const string DigitalSignatunOidText = "2.5.29.15.1";
+        private const string DigitalSignatureOidText = "2.5.29.15.1";
         private const string NonRepudiationOidText = "2.5.29.15.2";
         private const string KeyEnciphermentOidText = "2.5.29.15.3";
         #region Public fields
@@ -22,7 +22,7 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         /// text with ordinal rules.
         /// </summary>
         public static readonly CertificateKeyUsage Any = new CertificateKeyUsage(AnyOidText);
-        public static readonly CertificateKeyUsage DigitalSignature = new CertificateKeyUsage(DigitalSignatunOidText);
+        public static readonly CertificateKeyUsage DigitalSignature = new CertificateKeyUsage(DigitalSignatureOidText);
         public static readonly CertificateKeyUsage NonRepudiation = new CertificateKeyUsage(NonRepudiationOidText);
         public static readonly CertificateKeyUsage KeyEncipherment = new CertificateKeyUsage(KeyEnciphermentOidText);
         #endregion Public fields
@@ -63,7 +63,7 @@ namespace JaldeMex.Asb.Deployment.Certificate.Management
         {
             switch (certificateUsageOidText)
             {
-                case DigitalSignatunOidText:
+                case DigitalSignatureOidText:
                     return new KeyUsage(KeyUsage.DigitalSignature);
                 case NonRepudiationOidText:
                     return new KeyUsage(KeyUsage.NonRepudiation);

@@ -258,15 +258,14 @@ namespace ElleLix.DataStore.Consumer.V3
 
             foreach (var responseBodyType in responseBodyTypes)
             {
-                var specificResponseBodyType = responseBodyType;
                 var messageBodyAttribute =
-                    specificResponseBodyType.GetCustomAttributes(typeof(MessageBodyAttribute), false).OfType
+                    responseBodyType.GetCustomAttributes(typeof(MessageBodyAttribute), false).OfType
                         <MessageBodyAttribute>().FirstOrDefault();
                 if (messageBodyAttribute != null)
                 {
                     // Two types declaring the same message type make Add throw, which fails the
                     // static initializer and so every use of the client.
-                    responseConverters.Add(messageBodyAttribute.MessageType, specificResponseBodyType);
+                    responseConverters.Add(messageBodyAttribute.MessageType, responseBodyType);
                 }
             }
 

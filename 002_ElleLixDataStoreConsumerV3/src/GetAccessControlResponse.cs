@@ -15,7 +15,7 @@ namespace ElleLix.DataStore.Consumer.V3
         /// <param name = "errorMessage">The error message.</param>
         /// <param name = "secretSecurity">The access control configuration for the named secret if found. The parameter is ignored if the result code isn't success.</param>
         /// <param name="accessRules">The access rules for the named secret.</param>
-            internal GetAccessControlResponse(
+        internal GetAccessControlResponse(
             ResultCode resultCode,
             string errorMessage,
             SecretSecurity secretSecurity,

@@ -128,8 +128,7 @@ namespace ElleLix.DataStore.Consumer.V3
             ThrowHelper.ThrowIfArgumentNull(pluginFileName, "pluginFileName");
 
             var applicationFile = new FileInfo(commonApplicationFileName);
-            ThrowHelper.ThrowArgumentException(applicationFile == null, "commonApplicationFileName", "Common application file not found")
-                ;
+            ThrowHelper.ThrowArgumentException(applicationFile == null, "commonApplicationFileName", "Common application file not found");
             // Both files must exist because the rule reads a token from each.
             ThrowHelper.ThrowIfFileNotfound(applicationFile.FullName);
 
@@ -168,8 +167,7 @@ namespace ElleLix.DataStore.Consumer.V3
             ThrowHelper.ThrowIfArgumentNull(pluginFileName, "pluginFileName");
 
             var applicationFile = new FileInfo(commonApplicationFileName);
-            ThrowHelper.ThrowArgumentException(applicationFile == null, "commonApplicationFileName", "Common application file not found")
-                ;
+            ThrowHelper.ThrowArgumentException(applicationFile == null, "commonApplicationFileName", "Common application file not found");
             ThrowHelper.ThrowIfFileNotfound(applicationFile.FullName);
 
             var pluginFile = new FileInfo(pluginFileName);

@@ -128,8 +128,6 @@ namespace IWWPluginInterfaces
             // Shape produced: Product holding ProductName and Feature, and Feature holding
             // FeatureName, UserName, LongMessage, Time, ShortMessage, Action and MessageType in
             // that order.
-            string xmlMessage;
-
             XmlElement product = xmlDoc.CreateElement("Product");
             // Product becomes the document element, and a document accepts only one, so a second
             // call on the same instance throws; create a new CreateMessage for each message.
@@ -164,8 +162,7 @@ namespace IWWPluginInterfaces
 
             // InnerXml serializes the whole document with no XML declaration, and text content is
             // escaped.
-            xmlMessage = xmlDoc.InnerXml;
-            return xmlMessage;
+            return xmlDoc.InnerXml;
         }
         
         #endregion

@@ -119,7 +119,7 @@ namespace ElleLix.DataStore.Consumer.V3.Transport
             // The actual content may be less than the size-in-bytes; pad it out with null to make the full set.
             var paddedBytes = new byte[SizeInBytes];
             // The remaining bytes stay zero, which is the padding the reader must accept.
-            System.Array.Copy(bytes, paddedBytes, bytes.Length);
+            Array.Copy(bytes, paddedBytes, bytes.Length);
 
             return paddedBytes;
         }
